@@ -1,0 +1,155 @@
+using Chronicle.Common;
+using Chronicle.Model;
+using Chronicle.Model.Mongo;
+using Chronicle.Model.Sql;
+using HealthyPlusModel;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Options;
+using MongoDB.Driver;
+using System.Diagnostics;
+using System.Net.Http.Headers;
+using System.Text;
+
+
+namespace Chronicle.Services
+{
+    /// <summary>
+    /// Sends outgoing requests and records each call's request, response, status and duration in
+    /// both stores.
+    /// </summary>
+    public class ExternalApiLoggingService : ChronicleBaseService, IExternalApiLoggingService
+    {
+        private readonly HttpClient _httpClient;
+
+        private readonly long correlationId;
+        private readonly long nextCorrelationId;
+
+        public ExternalApiLoggingService(IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor, IOptions<ChronicleOptions> options, SqlLoggingDbContext context, IHttpClientFactory httpClientFactory, HealthyPlusContext db) : base(errorLogger, httpContextAccessor, options, context, db)
+        {
+            _httpClient = httpClientFactory.CreateClient();
+
+            // Worked out once per instance, so every call logged by one instance shares the same
+            // follow-up number. With a newest audit number of 7, each call gets 8.
+            correlationId = _context.SqlAuditLogs.Any() ? _context.SqlAuditLogs.OrderByDescending(s => s.SqlAuditLogId).Select(s => s.CorrelationId).First() : 0;
+            nextCorrelationId = correlationId + 1;
+        }
+
+        public Task<HttpResponseMessage> LogAsync(HttpRequestMessage request, string source)
+        {
+            return LogAsync(
+                request,
+                () => _httpClient.SendAsync(request),
+                source
+            );
+        }
+
+        /// <summary>
+        /// Accepts a custom send delegate. Exceptions thrown by it reach the caller and no entry is
+        /// written.
+        /// </summary>
+        public async Task<HttpResponseMessage> LogAsync(HttpRequestMessage request, Func<Task<HttpResponseMessage>> send,string source)
+        {
+            var context = _httpContextAccessor.HttpContext;
+
+            var stopwatch = Stopwatch.StartNew();
+
+            string requestBody = null;
+            if (request.Content != null)
+            {
+                // Reading the body uses up the content, so it is rebuilt below to keep the request
+                // sendable.
+                requestBody = await request.Content.ReadAsStringAsync();
+
+                // Re-add the content because it's consumed
+                var mediaType = request.Content.Headers.ContentType?.MediaType ?? "application/json";
+                var charset = request.Content.Headers.ContentType?.CharSet;
+
+                // The body is re-encoded as UTF-8. The original charset header is put back only
+                // when one was set.
+                var newContent = new StringContent(requestBody ?? string.Empty, System.Text.Encoding.UTF8, mediaType);
+
+                if (!string.IsNullOrWhiteSpace(charset))
+                {
+                    newContent.Headers.ContentType = new MediaTypeHeaderValue(mediaType)
+                    {
+                        CharSet = charset
+                    };
+                }
+
+                request.Content = newContent;
+            }
+
+            var mongoLog = new MongoExternalApiLog()
+            {
+                RequestHeaders = request.Headers.ToString(),
+                RequestBody = requestBody
+            };
+
+            var sqlLog = new SqlExternalApiLog()
+            {
+                ClinicId = CommonFunctions.GetClinicId(context),
+                Source = source??"Unknown",
+                Date = DateTime.UtcNow,
+                UserId = CommonFunctions.GetUserId(context),
+                RequestUrl = request.RequestUri.ToString(),
+                Method = request.Method.Method
+            };
+
+            // The stopwatch spans only this send, plus the body copying done above.
+            var response = await send();
+
+            stopwatch.Stop();
+
+            string responseBody = null;
+
+            // A failure while reading the response is ignored. The entry is still saved, with the
+            // headers or body left empty.
+            try
+            {
+                mongoLog.ResponseHeaders = response.Headers.ToString();
+
+                if (response.Content != null)
+                {
+                    responseBody = await response.Content.ReadAsStringAsync();
+
+                    // Re-add content
+                    var mediaType = response.Content.Headers.ContentType?.MediaType ?? "application/json";
+
+                    // The response content is replaced so the caller can still read the body.
+                    response.Content = new StringContent(responseBody ?? string.Empty, System.Text.Encoding.UTF8, mediaType);
+                }
+
+                mongoLog.ResponseBody = responseBody;
+            }
+            catch { }
+
+            sqlLog.StatusCode = (int)response.StatusCode;
+            sqlLog.Duration = stopwatch.ElapsedMilliseconds;
+
+            // Failures while saving are ignored and the response is returned anyway. If the table
+            // write fails, the document is not written.
+            try
+            {
+                await SaveToSqlAsync(sqlLog);
+                await SaveToMongoAsync(mongoLog);
+            }
+            catch { }
+
+            return response;
+        }
+
+        async Task SaveToSqlAsync(SqlExternalApiLog log)
+        {
+            log.CorrelationId = nextCorrelationId;
+            _context.SqlExternalApiLogs.Add(log);
+            await _context.SaveChangesAsync();
+
+        }
+
+        async Task SaveToMongoAsync(MongoExternalApiLog log)
+        {
+            log.CorrelationId = nextCorrelationId;
+            await _externalApiCollection.InsertOneAsync(log);
+        }
+    }
+}
