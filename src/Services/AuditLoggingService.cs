@@ -42,11 +42,11 @@ public class AuditLoggingService : ChronicleBaseService, IAuditLoggingService
         // Matched by name string; a browser or platform without a row throws instead of being
         // added.
         var browser = await _context.BrowserTypes
-                          .FirstOrDefaultAsync(s => s.Name == detection.Browser.Name.ToString()) ??
+                          .FirstOrDefaultAsync(s => s.Name.ToString() == detection.Browser.Name.ToString()) ??
                       throw new Exception("Please Add Browser");
     
         var platform = await _context.PlatformTypes
-                           .FirstOrDefaultAsync(s => s.Name == detection.Platform.Name.ToString()) ??
+                           .FirstOrDefaultAsync(s => s.Name.ToString() == detection.Platform.Name.ToString()) ??
                        throw new Exception("Please Add Platform");
         
         log.BrowserTypeId = browser.BrowserTypeId;

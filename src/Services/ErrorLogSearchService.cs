@@ -1,3 +1,4 @@
+using Chronicle.Model;
 using Chronicle.Model.Mongo;
 using Chronicle.Model.Search;
 using Chronicle.Model.Sql;
