@@ -14,10 +14,10 @@ public class UserInterfaceServiceTests
     private static IUserInterfaceService Service(string key, string path = "/api/visits")
     {
         var provider = TestHost.Build(path, r => r.Headers["UserInterfaceKey"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(key)));
-        var db = provider.GetRequiredService<HealthyPlusContext>();
+        var db = provider.Get<HealthyPlusContext>();
         db.UserInterfaceKeys.Add(new UserInterfaceKey { Code = Code, Secret = Secret, UserInterfaceKeyClinic = { new UserInterfaceKeyClinic { ClinicId = 7 } } });
         db.SaveChanges();
-        return provider.GetRequiredService<IUserInterfaceService>();
+        return provider.Get<IUserInterfaceService>();
     }
 
     [Fact]
@@ -51,7 +51,7 @@ public class UserInterfaceServiceTests
     [Fact]
     public async Task PatientPathSkipsTheCheckWithoutAKey()
     {
-        var service = TestHost.Build("/3/patient/12/profile").GetRequiredService<IUserInterfaceService>();
+        var service = TestHost.Build("/3/patient/12/profile").Get<IUserInterfaceService>();
 
         Assert.True(await service.Check(99));
     }

@@ -49,6 +49,7 @@ public class AuditLoggingService : ChronicleBaseService, IAuditLoggingService
                            .FirstOrDefaultAsync(s => s.Name.ToString() == detection.Platform.Name.ToString()) ??
                        throw new Exception("Please Add Platform");
         
+        log.CorrelationId = nextCorrelationId;
         log.BrowserTypeId = browser.BrowserTypeId;
         log.PlatformTypeId = platform.PlatformTypeId;
         
@@ -58,8 +59,7 @@ public class AuditLoggingService : ChronicleBaseService, IAuditLoggingService
 
     private async Task SaveToMongoAsync(MongoAuditLog log)
     {
-        // Only the Mongo record gets its correlation number here; the SQL record keeps whatever
-        // value the caller set.
+        // The same number as the SQL record, so a search hit finds its document.
         log.CorrelationId = nextCorrelationId;
         await _auditCollection.InsertOneAsync(log);
     }

@@ -75,6 +75,9 @@ namespace Chronicle.Services
                 EndPoint = (EndPointEnum)_options.EndPoint.GetIntEnumValue<EndPointEnum>(),
                 Message = ex.Message
             };
+
+            await SaveToSqlAsync(sqlLog);
+            await SaveToMongoAsync(mongoLog);
         }
 
         async Task SaveToSqlAsync(SqlErrorLog log)

@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
+using HealthyPlusModel.Model.HttpClient;
 using Microsoft.Extensions.Configuration;
 
 namespace Chronicle.Utility;
@@ -16,7 +17,7 @@ public class IPInfoInterceptor:IIPInfoInterceptor
         // unauthenticated lookups.
         _token = config["Chronicle:IPInfoToken"] ?? 
                  throw new ArgumentNullException("IPInfo token is missing");
-        _httpClient = httpClientFactory.CreateClient();
+        _httpClient = httpClientFactory.CreateClient(HttpClientRequestLogTypeEnum.IPInfo);
         _httpClient.BaseAddress = new Uri("https://ipinfo.io/");
     }
 

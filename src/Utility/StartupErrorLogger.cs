@@ -60,7 +60,7 @@ public static class StartupErrorLogger
                 Date = DateTime.UtcNow,
                 UserId = "System",
                 Path = "Startup",
-                EndPoint = (EndPointEnum)EnumHelper.GetIntEnumValue<DeviceEnum>(endPoint),
+                EndPoint = (EndPointEnum)EnumHelper.GetIntEnumValue<EndPointEnum>(endPoint),
                 Message = ex.Message,
             };
             context.SqlErrorLogs.Add(sqlLog);
