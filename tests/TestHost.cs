@@ -66,6 +66,7 @@ public static class TestHost
         services.AddScoped<IUserInterfaceService, UserInterfaceService>();
         services.AddScoped<IIPInfoInterceptor, IPInfoInterceptor>();
         services.AddScoped<IDetectionService, DetectionService>();
+        services.AddHostedService<MongoIndexInitializerService>();
         services.AddTransient<ExternalApiLoggingHandler>();
         services.RegisterHttpClients();
         // Stands in for every outside service: nothing leaves the machine.
