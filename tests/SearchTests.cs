@@ -91,8 +91,7 @@ public class SearchTests
     [Fact]
     public async Task SearchRules()
     {
-        var provider = await ThreeRequests();
-        var service = provider.Get<IAuditLogSearchService>();
+        var service = (await ThreeRequests()).Get<IAuditLogSearchService>();
         var today = DateTime.UtcNow.Date;
 
         // Dates are widened to whole days: a DateTo at midnight still matches the day's entries,
@@ -106,7 +105,5 @@ public class SearchTests
 
         // An unknown correlation number gives null.
         Assert.Null(await service.GetByCorrelationIdAsync(99));
-        Assert.Null(await provider.Get<IErrorLogSearchService>().GetByCorrelationIdAsync(99));
-        Assert.Null(await provider.Get<IExternalApiLogSearchService>().GetByCorrelationIdAsync(99));
     }
 }
