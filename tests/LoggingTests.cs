@@ -26,7 +26,7 @@ public class LoggingTests
         return provider;
     }
 
-    internal static Task LogAudit(IServiceProvider provider, string controller) => provider.Get<IAuditLoggingService>().LogAsync(
+    internal static Task LogAudit(IServiceProvider provider, string controller, IAuditLoggingService service = null) => (service ?? provider.Get<IAuditLoggingService>()).LogAsync(
         new MongoAuditLog { RequestBody = "{\"patient\":1}", ResponseBody = "{\"ok\":true}" },
         new SqlAuditLog { Controller = controller, Action = "Create", Date = DateTime.UtcNow, IP = "192.0.2.10", UserId = "user-1", ClinicId = 7, StatusCode = HttpStatusCode.Created },
         provider.Get<IDetectionService>());
@@ -36,8 +36,10 @@ public class LoggingTests
     {
         var provider = WithBrowserAndPlatform(TestHost.Build());
 
-        await LogAudit(provider, "Visits");
-        await LogAudit(provider, "Visits");
+        // Two requests whose services are built before either has saved.
+        var (first, second) = (provider.Get<IAuditLoggingService>(), provider.Get<IAuditLoggingService>());
+        await LogAudit(provider, "Visits", first);
+        await LogAudit(provider, "Visits", second);
 
         var rows = provider.Get<SqlLoggingDbContext>().SqlAuditLogs.OrderBy(r => r.SqlAuditLogId).ToList();
         Assert.Equal(new long[] { 1, 2 }, rows.Select(r => r.CorrelationId));
@@ -66,12 +68,15 @@ public class LoggingTests
         var httpContext = provider.GetRequiredService<IHttpContextAccessor>().HttpContext;
 
         await provider.Get<IErrorLoggingService>().LogErrorAsync(new InvalidOperationException("Visit not found"), httpContext, new { visitId = 5 });
+        await provider.Get<IErrorLoggingService>().LogErrorAsync(new InvalidOperationException("Patient not found"), httpContext);
 
-        var row = Assert.Single(provider.Get<SqlLoggingDbContext>().SqlErrorLogs);
+        var row = provider.Get<SqlLoggingDbContext>().SqlErrorLogs.OrderBy(r => r.SqlErrorLogId).First();
         Assert.Equal((1, 7, "user-1", "/api/visits", EndPointEnum.Web, "Visit not found"), (row.CorrelationId, row.ClinicId, row.UserId, row.Path, row.EndPoint, row.Message));
-        var document = Assert.Single(provider.Documents(m => m.ErrorCollectionName));
+        var document = provider.Documents(m => m.ErrorCollectionName)[0];
         Assert.Equal(1, document["correlationId"].AsInt64);
         Assert.Equal("{\"visitId\":5}", document["model"]);
+        // The second error has a number of its own, which finds its document.
+        Assert.Contains("Patient not found", (await provider.Get<IErrorLogSearchService>().GetByCorrelationIdAsync(2)).Exception);
     }
 
     [Fact]

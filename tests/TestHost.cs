@@ -50,10 +50,10 @@ public static class TestHost
         services.AddSingleton<IConfiguration>(config);
         services.Configure<ChronicleOptions>(config.GetSection("Chronicle"));
         services.AddSingleton<IHttpContextAccessor>(new HttpContextAccessor { HttpContext = httpContext });
-        var logs = new SqliteConnection("DataSource=:memory:");
+        var logs = new SqliteConnection($"DataSource={Guid.NewGuid()};Mode=Memory");
         logs.Open();
         services.AddDbContext<SqlLoggingDbContext>(o => o.UseSqlite(logs));
-        var healthyPlus = new SqliteConnection("DataSource=:memory:");
+        var healthyPlus = new SqliteConnection($"DataSource={Guid.NewGuid()};Mode=Memory");
         healthyPlus.Open();
         services.AddDbContext<HealthyPlusContext>(o => o.UseSqlite(healthyPlus));
 

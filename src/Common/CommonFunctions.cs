@@ -1,5 +1,6 @@
 using System.Security.Claims;
 using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
 
 namespace Chronicle.Common
 {
@@ -17,6 +18,22 @@ namespace Chronicle.Common
         public static string GetUserId(HttpContext context)
         {
             return context?.User.FindFirst(ClaimTypes.NameIdentifier)?.Value;
+        }
+
+        private static readonly Dictionary<(string, Type), long> LastCorrelationIds = new();
+
+        /// <summary>
+        /// One past both the newest number in the log table and the last one this process gave out
+        /// for it, so two logs taken before either is saved never share a number.
+        /// </summary>
+        public static long NextCorrelationId<TLog>(DbContext context, long lastInTable)
+        {
+            lock (LastCorrelationIds)
+            {
+                var key = (context.Database.GetConnectionString(), typeof(TLog));
+                LastCorrelationIds.TryGetValue(key, out var lastGiven);
+                return LastCorrelationIds[key] = Math.Max(lastInTable, lastGiven) + 1;
+            }
         }
     }
 }

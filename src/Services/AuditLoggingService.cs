@@ -1,3 +1,4 @@
+using Chronicle.Common;
 using Chronicle.Model;
 using Chronicle.Model.Mongo;
 using Chronicle.Model.Sql;
@@ -19,9 +20,10 @@ public class AuditLoggingService : ChronicleBaseService, IAuditLoggingService
         : base(errorLogger, httpContextAccessor, options, context, db)
     {
         // Read once per instance, so every log written through this instance gets the same
-        // nextCorrelationId. An empty table gives 0, making the next id 1.
+        // nextCorrelationId. An empty table gives 0, making the next id 1; an instance built before
+        // another has saved gets the number after that one's.
         correlationId = _context.SqlAuditLogs.Any() ? _context.SqlAuditLogs.OrderByDescending(s=>s.SqlAuditLogId).Select(s=>s.CorrelationId).First() : 0;
-        nextCorrelationId = correlationId + 1;
+        nextCorrelationId = CommonFunctions.NextCorrelationId<SqlAuditLog>(_context, correlationId);
     }
     
     /// <summary>

@@ -48,11 +48,11 @@ namespace Chronicle.Services
 
         public async Task LogErrorAsync(Exception ex, HttpContext context, object model = null)
         {
-            // The follow-up number is one past the one on the newest audit row (highest
-            // SqlAuditLogId), or 1 when that table is empty. For example, if the newest audit row
+            // The follow-up number is one past the one on the newest error row (highest
+            // SqlErrorLogId), or 1 when that table is empty. For example, if the newest error row
             // carries 41, this entry gets 42.
-            correlationId = _context.SqlAuditLogs.Any() ? _context.SqlAuditLogs.OrderByDescending(s => s.SqlAuditLogId).Select(s => s.CorrelationId).First() : 0;
-            nextCorrelationId = correlationId + 1;
+            correlationId = _context.SqlErrorLogs.Any() ? _context.SqlErrorLogs.OrderByDescending(s => s.SqlErrorLogId).Select(s => s.CorrelationId).First() : 0;
+            nextCorrelationId = CommonFunctions.NextCorrelationId<SqlErrorLog>(_context, correlationId);
 
             var mongoLog = new MongoErrorLog()
             {

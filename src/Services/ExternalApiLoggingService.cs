@@ -21,17 +21,12 @@ namespace Chronicle.Services
     {
         private readonly HttpClient _httpClient;
 
-        private readonly long correlationId;
-        private readonly long nextCorrelationId;
+        private long correlationId;
+        private long nextCorrelationId;
 
         public ExternalApiLoggingService(IErrorLoggingService errorLogger, IHttpContextAccessor httpContextAccessor, IOptions<ChronicleOptions> options, SqlLoggingDbContext context, IHttpClientFactory httpClientFactory, HealthyPlusContext db) : base(errorLogger, httpContextAccessor, options, context, db)
         {
             _httpClient = httpClientFactory.CreateClient();
-
-            // Worked out once per instance, so every call logged by one instance shares the same
-            // follow-up number. With a newest audit number of 7, each call gets 8.
-            correlationId = _context.SqlAuditLogs.Any() ? _context.SqlAuditLogs.OrderByDescending(s => s.SqlAuditLogId).Select(s => s.CorrelationId).First() : 0;
-            nextCorrelationId = correlationId + 1;
         }
 
         public Task<HttpResponseMessage> LogAsync(HttpRequestMessage request, string source)
@@ -50,6 +45,11 @@ namespace Chronicle.Services
         public async Task<HttpResponseMessage> LogAsync(HttpRequestMessage request, Func<Task<HttpResponseMessage>> send,string source)
         {
             var context = _httpContextAccessor.HttpContext;
+
+            // Worked out for each call, so two calls never share a follow-up number. With a newest
+            // external call number of 7, this call gets 8.
+            correlationId = _context.SqlExternalApiLogs.Any() ? _context.SqlExternalApiLogs.OrderByDescending(s => s.SqlExternalApiLogId).Select(s => s.CorrelationId).First() : 0;
+            nextCorrelationId = CommonFunctions.NextCorrelationId<SqlExternalApiLog>(_context, correlationId);
 
             var stopwatch = Stopwatch.StartNew();
 
