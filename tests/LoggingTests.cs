@@ -84,13 +84,17 @@ public class LoggingTests
     {
         var provider = TestHost.Build();
         var request = new HttpRequestMessage(HttpMethod.Post, "http://sms.test/send") { Content = new StringContent("{\"to\":\"0100\"}") };
+        var service = provider.Get<IExternalApiLoggingService>();
 
-        var response = await provider.Get<IExternalApiLoggingService>().LogAsync(request, "SMS");
+        var response = await service.LogAsync(request, "SMS");
+        var image = await service.LogAsync(new HttpRequestMessage(HttpMethod.Get, "http://sms.test/logo.png"), "SMS");
 
         Assert.Equal("{\"asked\":\"/send\"}", await response.Content.ReadAsStringAsync());
-        var row = Assert.Single(provider.Get<SqlLoggingDbContext>().SqlExternalApiLogs);
-        Assert.Equal((1, "SMS", 200, "http://sms.test/send", "POST", 7), (row.CorrelationId, row.Source, row.StatusCode, row.RequestUrl, row.Method, row.ClinicId));
-        var document = Assert.Single(provider.Documents(m => m.ExternalApiCollectionName));
+        Assert.Equal(TestHost.Png, await image.Content.ReadAsByteArrayAsync());
+        var rows = provider.Get<SqlLoggingDbContext>().SqlExternalApiLogs.OrderBy(r => r.SqlExternalApiLogId).ToList();
+        Assert.Equal((1, "SMS", 200, "http://sms.test/send", "POST", 7), (rows[0].CorrelationId, rows[0].Source, rows[0].StatusCode, rows[0].RequestUrl, rows[0].Method, rows[0].ClinicId));
+        Assert.Equal(2, rows[1].CorrelationId);
+        var document = provider.Documents(m => m.ExternalApiCollectionName)[0];
         Assert.Equal(1, document["correlationId"].AsInt64);
         Assert.Equal("{\"to\":\"0100\"}", document["requestBody"]);
         Assert.Equal("{\"asked\":\"/send\"}", document["responseBody"]);

@@ -27,6 +27,11 @@ public static class TestHost
 {
     public static readonly MongoStandIn Mongo = new();
 
+    /// <summary>
+    /// Bytes that are not UTF-8 text, as an image is.
+    /// </summary>
+    public static readonly byte[] Png = { 0x89, 0x50, 0x4E, 0x47, 0xFF, 0x00 };
+
     public static IServiceProvider Build(string path = "/api/visits", Action<HttpRequest> request = null, string ipInfoToken = "test-token")
     {
         var httpContext = new DefaultHttpContext();
@@ -91,7 +96,7 @@ public static class TestHost
     }
 
     /// <summary>
-    /// Answers every request with the path and query it was sent to.
+    /// Answers every request with the path and query it was sent to, and a .png with its bytes.
     /// </summary>
     private class OutsideService : HttpMessageHandler
     {
@@ -99,7 +104,7 @@ public static class TestHost
         {
             return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK)
             {
-                Content = new StringContent($"{{\"asked\":\"{request.RequestUri.PathAndQuery}\"}}")
+                Content = request.RequestUri.AbsolutePath.EndsWith(".png") ? new ByteArrayContent(Png) : new StringContent($"{{\"asked\":\"{request.RequestUri.PathAndQuery}\"}}")
             });
         }
     }

@@ -151,10 +151,10 @@ public class AuditLogSearchService : ChronicleBaseService, IAuditLogSearchServic
     private IQueryable<SqlAuditLog> GenerateQuery(AuditLogSearchModel model)
     {
         // This writes back into the caller's model, so the widened dates stay visible after the
-        // call. For example, a DateTo of 10:30 on a given day becomes 23:59:59 that day, so the
-        // whole final day is included.
+        // call. For example, a DateTo of 10:30 on a given day becomes 23:59:59.9999999 that day, so
+        // the whole final day is included.
         model.DateFrom = DateTimeHelper.ChangeTime(model.DateFrom, 0, 0, 0, 0);
-        model.DateTo = DateTimeHelper.ChangeTime(model.DateTo, 23, 59, 59, 0);
+        model.DateTo = DateTimeHelper.ChangeTime(model.DateTo, 0, 0, 0, 0)?.AddDays(1).AddTicks(-1);
 
         var query = _context.SqlAuditLogs
             .Include(s => s.BrowserType)

@@ -126,9 +126,9 @@ namespace Chronicle.Services
         IQueryable<SqlErrorLog> GenerateQuery(ErrorLogSearchModel model)
         {
             // The range is widened to whole days. A search from 3 to 5 of a month covers 00:00:00
-            // on the 3rd through 23:59:59 on the 5th.
+            // on the 3rd through 23:59:59.9999999 on the 5th.
             model.DateFrom = DateTimeHelper.ChangeTime(model.DateFrom,0,0,0,0);
-            model.DateTo = DateTimeHelper.ChangeTime(model.DateTo,23,59,59,0);
+            model.DateTo = DateTimeHelper.ChangeTime(model.DateTo,0,0,0,0)?.AddDays(1).AddTicks(-1);
 
             IQueryable<SqlErrorLog> query = _context.SqlErrorLogs.AsQueryable();
 

@@ -120,7 +120,7 @@ namespace Chronicle.Services
         private IQueryable<SqlExternalApiLog> GenerateQuery(ExternalApiLogSearchModel model)
         {
             model.DateFrom = DateTimeHelper.ChangeTime(model.DateFrom, 0, 0, 0, 0);
-            model.DateTo = DateTimeHelper.ChangeTime(model.DateTo, 23, 59, 59, 0);
+            model.DateTo = DateTimeHelper.ChangeTime(model.DateTo, 0, 0, 0, 0)?.AddDays(1).AddTicks(-1);
             var query = _context.SqlExternalApiLogs.AsQueryable();
 
             if (model.ClinicId.HasValue)

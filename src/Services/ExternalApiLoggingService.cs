@@ -4,6 +4,7 @@ using Chronicle.Model.Mongo;
 using Chronicle.Model.Sql;
 using HealthyPlusModel;
 using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using MongoDB.Driver;
 using System.Diagnostics;
@@ -64,9 +65,9 @@ namespace Chronicle.Services
                 var mediaType = request.Content.Headers.ContentType?.MediaType ?? "application/json";
                 var charset = request.Content.Headers.ContentType?.CharSet;
 
-                // The body is re-encoded as UTF-8. The original charset header is put back only
-                // when one was set.
-                var newContent = new StringContent(requestBody ?? string.Empty, System.Text.Encoding.UTF8, mediaType);
+                // The body is encoded in its original charset, or UTF-8 without one. The original
+                // charset header is put back only when one was set.
+                var newContent = new StringContent(requestBody ?? string.Empty, string.IsNullOrWhiteSpace(charset) ? System.Text.Encoding.UTF8 : System.Text.Encoding.GetEncoding(charset.Trim('"')), mediaType);
 
                 if (!string.IsNullOrWhiteSpace(charset))
                 {
@@ -113,10 +114,13 @@ namespace Chronicle.Services
                     responseBody = await response.Content.ReadAsStringAsync();
 
                     // Re-add content
-                    var mediaType = response.Content.Headers.ContentType?.MediaType ?? "application/json";
+                    var newContent = new ByteArrayContent(await response.Content.ReadAsByteArrayAsync());
+                    foreach (var header in response.Content.Headers)
+                        newContent.Headers.TryAddWithoutValidation(header.Key, header.Value);
 
-                    // The response content is replaced so the caller can still read the body.
-                    response.Content = new StringContent(responseBody ?? string.Empty, System.Text.Encoding.UTF8, mediaType);
+                    // The response content is replaced, with its bytes and headers as they came, so
+                    // the caller can still read the body.
+                    response.Content = newContent;
                 }
 
                 mongoLog.ResponseBody = responseBody;
@@ -127,13 +131,17 @@ namespace Chronicle.Services
             sqlLog.Duration = stopwatch.ElapsedMilliseconds;
 
             // Failures while saving are ignored and the response is returned anyway. If the table
-            // write fails, the document is not written.
+            // write fails, the document is not written, and the row is let go so that later saves
+            // in this context do not try it again.
             try
             {
                 await SaveToSqlAsync(sqlLog);
                 await SaveToMongoAsync(mongoLog);
             }
-            catch { }
+            catch
+            {
+                _context.Entry(sqlLog).State = EntityState.Detached;
+            }
 
             return response;
         }

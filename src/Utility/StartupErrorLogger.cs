@@ -39,7 +39,7 @@ public static class StartupErrorLogger
             var sqlOptions = new DbContextOptionsBuilder<SqlLoggingDbContext>()
                 .UseSqlServer(sqlConn)
                 .Options;
-            var context = new SqlLoggingDbContext(sqlOptions);
+            using var context = new SqlLoggingDbContext(sqlOptions);
 
             long candidateId;
 
