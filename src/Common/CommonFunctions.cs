@@ -5,8 +5,8 @@ using Microsoft.EntityFrameworkCore;
 namespace Chronicle.Common
 {
     /// <summary>
-    /// Reads the current user's clinic and id from the request's claims; null without a context
-    /// or without the claim.
+    /// Reads the current user's clinic and id from the request's claims (null without a context
+    /// or without the claim), and hands out the logs' correlation numbers.
     /// </summary>
     public static class CommonFunctions
     {
