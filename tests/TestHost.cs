@@ -58,7 +58,7 @@ public static class TestHost
         var logs = new SqliteConnection($"DataSource={Guid.NewGuid()};Mode=Memory");
         logs.Open();
         services.AddDbContext<SqlLoggingDbContext>(o => o.UseSqlite(logs));
-        var healthyPlus = new SqliteConnection($"DataSource={Guid.NewGuid()};Mode=Memory");
+        var healthyPlus = new SqliteConnection("DataSource=:memory:");
         healthyPlus.Open();
         services.AddDbContext<HealthyPlusContext>(o => o.UseSqlite(healthyPlus));
 
