@@ -45,11 +45,11 @@ namespace Chronicle.Services
             // A new MongoClient is created per service instance, and collections are bound once
             // here, so later changes to the options are not seen by this instance.
             var mongoClient = new MongoClient(mongoOptions.ConnectionString);
-            var db2 = mongoClient.GetDatabase(mongoOptions.DatabaseName);
+            var database = mongoClient.GetDatabase(mongoOptions.DatabaseName);
 
-            _auditCollection = db2.GetCollection<MongoAuditLog>(mongoOptions.AuditCollectionName);
-            _errorCollection = db2.GetCollection<MongoErrorLog>(mongoOptions.ErrorCollectionName);
-            _externalApiCollection = db2.GetCollection<MongoExternalApiLog>(mongoOptions.ExternalApiCollectionName);
+            _auditCollection = database.GetCollection<MongoAuditLog>(mongoOptions.AuditCollectionName);
+            _errorCollection = database.GetCollection<MongoErrorLog>(mongoOptions.ErrorCollectionName);
+            _externalApiCollection = database.GetCollection<MongoExternalApiLog>(mongoOptions.ExternalApiCollectionName);
 
             _context = context;
             _db = db;

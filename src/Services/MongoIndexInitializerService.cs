@@ -38,9 +38,9 @@ namespace Chronicle.Services
                     cancellationToken: cancellationToken);
 
 
-                var ExternalApiLogIndexKeys = Builders<MongoExternalApiLog>.IndexKeys.Ascending(log => log.CorrelationId);
+                var externalApiLogIndexKeys = Builders<MongoExternalApiLog>.IndexKeys.Ascending(log => log.CorrelationId);
                 await _externalApiCollection.Indexes.CreateOneAsync(
-                    new CreateIndexModel<MongoExternalApiLog>(ExternalApiLogIndexKeys),
+                    new CreateIndexModel<MongoExternalApiLog>(externalApiLogIndexKeys),
                     cancellationToken: cancellationToken);
             }
             catch (Exception ex)
