@@ -41,18 +41,16 @@ public static class StartupErrorLogger
                 .Options;
             using var context = new SqlLoggingDbContext(sqlOptions);
 
-            long candidateId;
-
-            // 1️⃣ Try to get last CorrelationId in SQL
+            // Try to get last CorrelationId in SQL
             var lastSqlId = context.SqlErrorLogs
                 .OrderByDescending(s => s.SqlErrorLogId)
                 .Select(s => s.CorrelationId)
                 .FirstOrDefault();
             // The same number goes to both stores so the SQL and Mongo records can be matched. An
             // empty table gives 0, so the first id is 1; a last id of 41 gives 42.
-            candidateId = lastSqlId + 1;
+            var candidateId = lastSqlId + 1;
 
-            // 4️⃣ Save SQL
+            // Save SQL
             var sqlLog = new SqlErrorLog
             {
                 CorrelationId = candidateId,
@@ -68,7 +66,7 @@ public static class StartupErrorLogger
             // failure goes to the file.
             await context.SaveChangesAsync();
 
-            // 5️⃣ Save Mongo
+            // Save Mongo
             var mongoLog = new MongoErrorLog
             {
                 CorrelationId = candidateId,
