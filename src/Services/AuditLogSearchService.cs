@@ -180,18 +180,17 @@ public class AuditLogSearchService : ChronicleBaseService, IAuditLogSearchServic
 
         if (model.EndPoint.HasValue)
         {
-            // Both sides are cast to int? so the enum comparison is made on the underlying number.
-            query = query.Where(s => (int?)s.EndPoint == (int?)model.EndPoint);
+            query = query.Where(s => s.EndPoint == model.EndPoint);
         }
 
         if (model.Device.HasValue)
         {
-            query = query.Where(s => (int?)s.Device == (int?)model.Device);
+            query = query.Where(s => s.Device == model.Device);
         }
 
         if (model.StatusCode.HasValue)
         {
-            query = query.Where(s => (int?)s.StatusCode == (int?)model.StatusCode);
+            query = query.Where(s => s.StatusCode == model.StatusCode);
         }
 
         if (!string.IsNullOrEmpty(model.IP))
