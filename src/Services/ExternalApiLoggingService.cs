@@ -67,7 +67,7 @@ namespace Chronicle.Services
 
                 // The body is encoded in its original charset, or UTF-8 without one. The original
                 // charset header is put back only when one was set.
-                var newContent = new StringContent(requestBody ?? string.Empty, string.IsNullOrWhiteSpace(charset) ? System.Text.Encoding.UTF8 : System.Text.Encoding.GetEncoding(charset.Trim('"')), mediaType);
+                var newContent = new StringContent(requestBody ?? string.Empty, string.IsNullOrWhiteSpace(charset) ? Encoding.UTF8 : Encoding.GetEncoding(charset.Trim('"')), mediaType);
 
                 if (!string.IsNullOrWhiteSpace(charset))
                 {
